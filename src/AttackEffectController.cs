@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Projectile spawned over the network by StickManController; it flies along its own right axis and
-/// scores a hit on touching an "Enemy".
+/// Projectile spawned over the network by StickManController; it flies along its own right axis, and
+/// the owner's copy scores a hit on touching an "Enemy".
 /// </summary>
 public class AttackEffectController : MonoBehaviour
 {
@@ -47,7 +47,7 @@ public class AttackEffectController : MonoBehaviour
     // オブジェクト同士が衝突したら
     void OnCollisionEnter2D(Collision2D col)
     {
-        if (col.gameObject.tag == "Enemy")
+        if (col.gameObject.tag == "Enemy" && _PhotonViewControl.isMine)
         {
             AudioSource.clip = SkillAttackSound;
             AudioSource.PlayClipAtPoint(AudioSource.clip, transform.position);

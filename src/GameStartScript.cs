@@ -33,8 +33,10 @@ public class GameStartScript : MonoBehaviour
         AudioSource.clip = Clip[Parameter];
         AudioSource.Play();
 
-        WinCountText.text = PlayerPrefs.GetInt("WinCount",0).ToString();
-        LoseCountText.text = PlayerPrefs.GetInt("LoseCount",0).ToString();
+        WinCount = PlayerPrefs.GetInt("WinCount",0);
+        LoseCount = PlayerPrefs.GetInt("LoseCount",0);
+        WinCountText.text = WinCount.ToString();
+        LoseCountText.text = LoseCount.ToString();
 
         InputField = InputField.GetComponent<InputField>();
 

@@ -105,6 +105,16 @@ public class OnlineScript : Photon.PunBehaviour
     {
     }
 
+    public override void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
+    {
+        clientErrorReturn();
+    }
+
+    public override void OnConnectionFail(DisconnectCause cause)
+    {
+        connectionErrorReturn();
+    }
+
     public void ByeBye()
     {
         PhotonNetwork.Disconnect();
