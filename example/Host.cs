@@ -81,9 +81,9 @@ public static class Host
         switch (w[1])
         {
             case "room":
-                otherRoom = new Room { Name = w[2], PlayerCount = 1, Options = new RoomOptions { isOpen = true, MaxPlayers = 2, customRoomPropertiesForLobby = new[] { "isLock" } } };
-                otherRoom.Options.customRoomProperties["isLock"] = w[3] == "locked";
-                PhotonNetwork.Rooms.Add(otherRoom);
+                var options = new RoomOptions { isOpen = true, MaxPlayers = 2, customRoomProperties = new() { { "isLock", w[3] == "locked" } } };
+                options.customRoomPropertiesForLobby = new[] { "isLock" };
+                PhotonNetwork.Rooms.Add(otherRoom = new Room { Name = w[2], PlayerCount = 1, Options = options });
                 return "";
             case "join":
                 if (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount >= 2) return "the other player finds no room to join\n";

@@ -30,7 +30,7 @@ public class PhotonPlayer { }
 
 public enum DisconnectCause { Exception }
 
-public enum PhotonLogLevel { ErrorsOnly, Informational, Full }
+public enum PhotonLogLevel { Full }
 
 public enum PhotonTargets { Others }
 
@@ -44,11 +44,10 @@ public class RoomOptions
 {
     public bool isOpen;
     public byte MaxPlayers;
-    public Hashtable customRoomProperties = new Hashtable();
-    public string[] customRoomPropertiesForLobby = new string[0];
+    public Hashtable customRoomProperties;
+    public string[] customRoomPropertiesForLobby;
 }
 
-/// <summary>A room on the server.</summary>
 public class Room
 {
     public string Name;
@@ -71,11 +70,9 @@ public static class PhotonNetwork
 {
     public static PhotonLogLevel logLevel;
     public static ClientState connectionStateDetailed = ClientState.PeerCreated;
-    /// <summary>The joined room, or null.</summary>
     public static Room room;
-    /// <summary>The server's rooms.</summary>
+    /// <summary>The server's rooms, and the RPCs sent to the other player.</summary>
     public static List<Room> Rooms = new();
-    /// <summary>The RPCs sent to the other player, for the host to print.</summary>
     public static List<string> Sent = new();
     static bool connected;
     static List<Action> arriving = new();
@@ -173,24 +170,23 @@ public static class PhotonNetwork
     /// once the copy here has started, as their device sent it after making the object.</summary>
     public static void Receive(PhotonView view, string methodName, params object[] parameters) => arriving.Add(() =>
     {
-        if (view.gameObject.components.OfType<UnityEngine.MonoBehaviour>().Any(b => !b.started))
-            Receive(view, methodName, parameters);
-        else foreach (var b in view.gameObject.components.OfType<UnityEngine.MonoBehaviour>().ToList())
-            if (b.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.IsDefined(typeof(PunRPC)) == true)
-                Engine.Call(b, methodName, parameters);
+        var scripts = view.gameObject.components.OfType<UnityEngine.MonoBehaviour>().ToList();
+        if (scripts.Any(b => !b.started)) Receive(view, methodName, parameters);
+        else scripts.Where(b => b.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.IsDefined(typeof(PunRPC)) == true)
+            .ToList().ForEach(b => Engine.Call(b, methodName, parameters));
     });
 
     /// <summary>The other player leaves their room, which tells this player when it is theirs too.</summary>
     public static void OtherLeaves(Room r)
     {
         Leave(r);
-        if (r == room) arriving.Add(() => Engine.Broadcast("OnPhotonPlayerDisconnected", new PhotonPlayer()));
+        if (r == room) Later(ClientState.Joined, "OnPhotonPlayerDisconnected", new PhotonPlayer());
     }
 
     /// <summary>This player's connection fails.</summary>
     public static void Fail()
     {
         Disconnect();
-        arriving.Add(() => Engine.Broadcast("OnConnectionFail", DisconnectCause.Exception));
+        Later(ClientState.Disconnected, "OnConnectionFail", DisconnectCause.Exception);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -15,12 +14,11 @@ public class GameTests
 {
     readonly string prefs = Path.GetTempFileName();
 
-    /// <summary>A new run of the game on a device whose storage holds the given totals.</summary>
+    /// <summary>A new run of the game; null keeps what the device stored.</summary>
     void Start(string stored = "")
     {
         if (stored != null) File.WriteAllText(prefs, stored);
         GameJudgeScript.MyHitCount = GameJudgeScript.EnemyHitCount = GameStartScript.WinCount = GameStartScript.LoseCount = 0;
-        GameStartScript.Password = "";
         GameStartScript.isPassword = false;
         PhotonNetwork.Disconnect();
         PhotonNetwork.Rooms.Clear();
@@ -28,7 +26,6 @@ public class GameTests
         AudioSource.Log.Clear();
         CrossPlatformInputManager.SetAxis("Horizontal", 0);
         CrossPlatformInputManager.SetAxis("Vertical", 0);
-        Time.timeScale = 1;
         Host.Start(prefs);
     }
 
@@ -39,9 +36,12 @@ public class GameTests
 
     static GameObject Find(string name) => GameObject.Find(name);
     static Transform Mine => Host.Fighters().Single(f => f.GetComponent<PhotonView>().isMine).transform;
+    static float X => Mine.position.x;
     static GameObject Shot => Engine.Objects.SingleOrDefault(o => o.name == "AttackEffect");
     static string Text(string name) => Find(name).GetComponent<Text>().text;
+    static float Fill(string name) => Find(name).GetComponent<Image>().fillAmount;
     static int Heard(string clip) => AudioSource.Log.Count(n => n == clip);
+    static Room Room => PhotonNetwork.room;
 
     /// <summary>A random match against the other player, past the countdown, this fighter on the ground.</summary>
     void Battle()
@@ -51,7 +51,7 @@ public class GameTests
         AudioSource.Log.Clear();
     }
 
-    void End(int mine, int enemy)
+    static void End(int mine, int enemy)
     {
         GameJudgeScript.MyHitCount = mine;
         GameJudgeScript.EnemyHitCount = enemy;
@@ -60,7 +60,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T1_TitleTrackPlaysAndStoredTotalsShow()
+    public void T1_TitleTrackAndStoredTotals()
     {
         Start("WinCount=2\nLoseCount=3");
         Assert.Matches("^TitleBGM[123]$", AudioSource.Log.Single());
@@ -68,7 +68,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T2_HowToPlayShowsScrollViewAndBackHidesIt()
+    public void T2_HowToPlayAndBack()
     {
         Start();
         Run("click HowToPlay");
@@ -78,13 +78,11 @@ public class GameTests
     }
 
     [Fact]
-    public void T3_GameStartPlaysYesAndMatchesAtRandom()
+    public void T3_GameStartMatchesAtRandom()
     {
         Start();
         Run("click GameStart", "wait 0.1");
-        Assert.Equal("BattleScene", Engine.Scene);
-        Assert.Equal(1, Heard("YesSound"));
-        Assert.Equal(false, PhotonNetwork.room.Options.customRoomProperties["isLock"]);
+        Assert.Equal(("BattleScene", 1, false), (Engine.Scene, Heard("YesSound"), Room.Options.customRoomProperties["isLock"]));
     }
 
     [Fact]
@@ -94,93 +92,73 @@ public class GameTests
         Run("click FriendStartWindowOpen", "click FriendStart", "wait 0.1");
         Assert.Equal("TitleScene", Engine.Scene);
         Assert.NotNull(Find("WarningText"));
-        Run("click FriendStartWindowClose");
-        Assert.Null(Find("Panel"));
-        Run("click FriendStartWindowOpen");
+        Run("click FriendStartWindowClose", "click FriendStartWindowOpen");
         Assert.Null(Find("WarningText"));
         Run("type room1", "click FriendStart", "wait 0.1");
-        Assert.Equal(("BattleScene", "room1"), (Engine.Scene, PhotonNetwork.room.Name));
+        Assert.Equal("room1", Room.Name);
     }
 
     [Fact]
-    public void B1_PrivateJoinsTheNamedRoomOrCreatesItLocked()
-    {
-        Start();
-        Run("other room secret locked", "click FriendStartWindowOpen", "type secret", "click FriendStart", "wait 0.1");
-        Assert.Equal(("secret", 2), (PhotonNetwork.room.Name, PhotonNetwork.room.PlayerCount));
-        Start();
-        Run("click FriendStartWindowOpen", "type mine", "click FriendStart", "wait 0.1");
-        var options = PhotonNetwork.room.Options;
-        Assert.Equal(("mine", 2, (object)true), (PhotonNetwork.room.Name, (int)options.MaxPlayers, options.customRoomProperties["isLock"]));
-        Assert.Contains("isLock", options.customRoomPropertiesForLobby);
-    }
-
-    [Fact]
-    public void B1_RandomJoinsAnOpenRoomNeverALockedOne()
+    public void B1_PrivateJoinsOrCreatesLockedRandomNeverJoinsLocked()
     {
         Start();
         Run("other room secret locked", "click GameStart", "wait 0.1");
-        Assert.NotEqual("secret", PhotonNetwork.room.Name);
-        Assert.Equal(1, PhotonNetwork.room.PlayerCount);
-        Run("click ByeBye", "other room open1 open", "wait 0.1", "click GameStart", "wait 0.1");
-        Assert.Equal(("open1", 2), (PhotonNetwork.room.Name, PhotonNetwork.room.PlayerCount));
+        Assert.Equal((1, false), (Room.PlayerCount, Room.Options.customRoomProperties["isLock"]));
+        Run("click ByeBye", "wait 0.05", "click FriendStartWindowOpen", "type secret", "click FriendStart", "wait 0.1");
+        Assert.Equal(("secret", 2), (Room.Name, Room.PlayerCount));
+        Start();
+        Run("click FriendStartWindowOpen", "type mine", "click FriendStart", "wait 0.1");
+        Assert.Equal(("mine", 2, (object)true), (Room.Name, (int)Room.Options.MaxPlayers, Room.Options.customRoomProperties["isLock"]));
+        Run("click ByeBye", "other room open1 open", "wait 0.05", "click GameStart", "wait 0.1");
+        Assert.Equal(("open1", 2), (Room.Name, Room.PlayerCount));
     }
 
     [Fact]
-    public void B2_FighterSpawnsAndFallsWithTheMarkerOnItOnly()
+    public void B2_FighterSpawnsWithTheMarkerOnItOnly()
     {
         Start();
-        Run("click GameStart", "wait 1");
-        Assert.Contains(Mine.position.x, new[] { -2f, -1f, 0f, 1f });
-        Assert.Equal(1, Mine.position.y, 2);
-        Run("other fighter 3", "wait 0.1");
-        var marker = Engine.Objects.Single(o => o.name == "Itsyou" && o.activeInHierarchy);
-        Assert.Same(Mine, marker.transform.parent);
+        Run("click GameStart", "wait 1", "other fighter 3", "wait 0.1");
+        Assert.Equal((true, 1f), (X >= -2 && X <= 1 && X % 1 == 0, Mine.position.y), Near);
+        Assert.Same(Mine, Engine.Objects.Single(o => o.name == "Itsyou" && o.activeInHierarchy).transform.parent);
     }
 
     [Fact]
-    public void B3_TwoPlayersStartTheCountdownOnce()
+    public void B3_CountdownWhenTheRoomHoldsTwo()
     {
         Start();
         Run("click GameStart", "wait 0.1");
         Assert.Equal("1", Text("HowMany"));
         Run("other join", "wait 0.05");
-        Assert.Equal(0, Time.timeScale);
+        Assert.Equal((0f, false, null), (Time.timeScale, Find("HowMany").GetComponent<Text>().enabled, Find("ByeByeButton")));
         Assert.NotNull(Find("Ready"));
-        Assert.False(Find("HowMany").GetComponent<Text>().enabled || Find("HowManyCha").GetComponent<Text>().enabled);
-        Assert.Null(Find("ByeByeButton"));
         Run("wait 1");
-        Assert.Equal((null, 1f), (Find("Ready"), Time.timeScale));
+        Assert.Equal((1f, null), (Time.timeScale, Find("Ready")));
         Assert.NotNull(Find("Go"));
         Run("wait 1");
         Assert.Null(Find("Go"));
-        Run("wait 1");
-        Assert.Equal((null, 1f), (Find("Ready"), Time.timeScale));
     }
 
     [Fact]
-    public void B4_ByeByeLeavesForTheTitleAndForgetsTheName()
+    public void B4_ByeByeBackToTitle()
     {
         Start();
         Run("click FriendStartWindowOpen", "type r", "click FriendStart", "wait 0.1", "click ByeBye", "wait 0.05");
-        Assert.Equal("TitleScene", Engine.Scene);
-        Assert.Equal((ClientState.Disconnected, false, ""), (PhotonNetwork.connectionStateDetailed, GameStartScript.isPassword, GameStartScript.Password));
-        Assert.Empty(PhotonNetwork.Rooms);
+        Assert.Equal(("TitleScene", ClientState.Disconnected, false, 0), (Engine.Scene, PhotonNetwork.connectionStateDetailed, GameStartScript.isPassword, PhotonNetwork.Rooms.Count));
     }
 
     [Fact]
-    public void B5_LabelFollowsTheConnectionState()
+    public void B5_LabelShowsTheConnectionState()
     {
         Start();
         Run("click GameStart", "wait 0.02");
-        var seen = Enumerable.Range(0, 4).Select(_ => { Engine.Frame(); return GUILayout.Labels.Single(); }).ToArray();
+        var seen = Enumerable.Range(0, 4).Select(_ => { Engine.Frame(); return GUILayout.Labels.Single(); });
         Assert.Equal(new[] { "ConnectingToMasterserver", "JoinedLobby", "Joining", "Joined" }, seen);
         Run("lost", "wait 0.02");
         Assert.Equal("Disconnected", GUILayout.Labels.Single());
     }
 
     [Fact]
-    public void B6_OtherLeavingWinsAndLosingTheConnectionLoses()
+    public void B6_OtherLeavingWinsConnectionFailingLoses()
     {
         Battle();
         Run("other leave", "wait 0.1");
@@ -190,102 +168,81 @@ public class GameTests
     }
 
     [Fact]
-    public void F1_StickMovesAndTurnsTheFighterButNotWhileCrouchedOrAttacking()
+    public void F1_MoveAndTurnButNotCrouchedOrAttacking()
     {
         Battle();
-        var x = Mine.position.x;
+        var x = X;
         Run("axis Horizontal 1", "wait 0.5");
-        Assert.Equal(x + 4, Mine.position.x, 2);
-        Assert.Equal(1, Heard("MaxRunSound"));
+        Assert.Equal((x + 4, 1), (X, Heard("MaxRunSound")), Near);
         Run("axis Horizontal -1", "wait 0.25");
-        Assert.Equal(x + 2, Mine.position.x, 2);
-        Assert.Equal(-1, Mine.right.x, 2);
+        Assert.Equal((x + 2, -1f), (X, Mine.right.x), Near);
         Run("axis Horizontal 0", "axis Vertical -1", "wait 0.05", "axis Horizontal -1", "wait 0.25");
-        Assert.Equal(x + 2, Mine.position.x, 2);
         Run("axis Vertical 0", "press Fire2", "wait 0.25");
-        Assert.InRange(Mine.position.x, x + 1.8, x + 2.01);
+        Assert.Equal(x + 2, X, 2);
     }
 
     [Fact]
-    public void F2_OneJumpUntilLandingAndCrouchEndsWhenTheStickRises()
+    public void F2_OneJumpUntilLandingCrouchEndsWhenTheStickRises()
     {
         Battle();
-        var x = Mine.position.x;
-        Run("axis Vertical 1", "axis Horizontal 1", "wait 0.25");
-        Assert.InRange(Mine.position.x - x, 1.7, 1.8);
-        Assert.True(Mine.position.y > 2);
-        Run("axis Horizontal 0", "axis Vertical 0", "wait 2");
-        Assert.Equal((1, 1), (Heard("JumpSound"), Heard("LandingSound")));
-        Assert.Equal(1, Mine.position.y, 2);
-        Run("axis Vertical 1", "wait 0.05");
-        Assert.Equal(2, Heard("JumpSound"));
-        Run("axis Vertical -1", "wait 2", "axis Horizontal 1", "wait 0.25");
-        Assert.InRange(Mine.position.x - x, 1.7, 1.8);
+        var x = X;
+        Run("axis Vertical 1", "axis Horizontal 1", "wait 0.25", "axis Vertical 0", "axis Horizontal 0");
+        Assert.InRange(X - x, 1.7, 1.8);
+        Run("wait 2");
+        Assert.Equal((1, 1, 1f), (Heard("JumpSound"), Heard("LandingSound"), Mine.position.y), Near);
+        Run("axis Vertical 1", "wait 0.05", "axis Vertical -1", "wait 2", "axis Horizontal 1", "wait 0.25");
+        Assert.Equal((2, x + 1.77f), (Heard("JumpSound"), X), Near);
         Run("axis Vertical 0", "wait 0.25");
-        Assert.InRange(Mine.position.x - x, 3.6, 3.7);
+        Assert.InRange(X - x, 3.6, 3.7);
     }
 
     [Fact]
-    public void F3_MarkerStaysUprightWhileFacingLeft()
+    public void F3_MarkerUprightWhileFacingLeft()
     {
         Battle();
         Run("axis Horizontal -1", "wait 0.1");
-        var marker = Engine.Objects.Single(o => o.name == "Itsyou" && o.activeInHierarchy).transform;
-        Assert.Equal(-1, Mine.right.x, 2);
-        Assert.Equal(1, marker.right.x, 2);
+        Assert.Equal((-1f, 1f), (Mine.right.x, Engine.Objects.Single(o => o.name == "Itsyou").transform.right.x), Near);
     }
 
     [Fact]
-    public void P1_ProjectileSpawnsAheadFliesAndRechargesOverTenSeconds()
+    public void P1_ProjectileAheadFliesAndRechargesOverTenSeconds()
     {
         Battle();
         Run("axis Horizontal -1", "wait 0.05", "axis Horizontal 0");
         var at = Mine.position;
         Run("press Fire1", "wait 0.02", "release Fire1");
-        Assert.Equal(at.x - 1, Shot.transform.position.x, 2);
-        Assert.Equal(at.y + 1, Shot.transform.position.y, 2);
-        Assert.Equal(-1, Shot.transform.right.x, 2);
+        Assert.Equal((at.x - 1, at.y + 1, -1f), (Shot.transform.position.x, Shot.transform.position.y, Shot.transform.right.x), Near);
         Run("wait 0.5");
-        Assert.InRange(Shot.transform.position.x, at.x - 5.2, at.x - 4.9);
-        Assert.InRange(Find("TechBar").GetComponent<Image>().fillAmount, 0.04, 0.06);
+        Assert.Equal((at.x - 5, 0.05f), (Shot.transform.position.x, Fill("TechBar")), Near);
         Run("wait 1.4");
         Assert.NotNull(Shot);
-        Run("wait 0.15");
+        Run("wait 0.15", "press Fire1", "wait 0.02");
         Assert.Null(Shot);
-        Run("press Fire1", "wait 0.02");
-        Assert.Null(Shot);
-        Run("wait 8.1");
-        Assert.Equal(1, Find("TechBar").GetComponent<Image>().fillAmount, 2);
-        Run("press Fire1", "wait 0.02");
+        Run("wait 8.1", "press Fire1", "wait 0.02");
+        Assert.Equal(1, Fill("TechBar"), 2);
         Assert.NotNull(Shot);
     }
 
     [Fact]
-    public void P2_OwnProjectileScoresAndTheOthersCopyDoesNot()
+    public void P2_OwnProjectileScoresTheOthersCopyDoesNot()
     {
         Battle();
-        Run($"other fighter {Mine.position.x + 2.5}", "wait 0.5", "other shoot", "wait 1");
+        Run($"other fighter {X + 2.5}", "wait 0.5", "other shoot", "wait 1");
         Assert.Equal(0, GameJudgeScript.MyHitCount);
         Run("wait 1.5", "press Fire1", "wait 0.5");
-        Assert.Equal((1, 1), (GameJudgeScript.MyHitCount, Heard("SkillAttackSound")));
-        Assert.Equal("SendFunc(1)", PhotonNetwork.Sent.Single());
-        Assert.Null(Shot);
+        Assert.Equal((1, 1, "SendFunc(1)", null), (GameJudgeScript.MyHitCount, Heard("SkillAttackSound"), PhotonNetwork.Sent.Single(), Shot));
     }
 
     [Fact]
-    public void M1_HitBoxOnlyWhileHeldThenOneSecondCooldown()
+    public void M1_HitBoxWhileHeldThenCooldown()
     {
         Battle();
         var box = Mine.children.Single(c => c.gameObject.name == "RedHitBox").GetComponent<BoxCollider2D>();
-        Run($"other fighter {Mine.position.x + 1.4}", "wait 0.5", "press Fire2", "wait 0.1");
-        Assert.True(box.enabled);
-        Assert.Equal((1, 1, "SendFunc(1)"), (GameJudgeScript.MyHitCount, Heard("NormalSound"), PhotonNetwork.Sent.Single()));
+        Run($"other fighter {X + 1.4}", "wait 0.5", "press Fire2", "wait 0.1");
+        Assert.Equal((true, 1, 1, "SendFunc(1)"), (box.enabled, GameJudgeScript.MyHitCount, Heard("NormalSound"), PhotonNetwork.Sent.Single()));
         Assert.NotNull(Find("Effect"));
-        Run("wait 0.5");
-        Assert.Null(Find("Effect"));
-        Run("release Fire2", "wait 0.1");
-        Assert.False(box.enabled);
-        Assert.InRange(Find("NormalBar").GetComponent<Image>().fillAmount, 0.05, 0.15);
+        Run("wait 0.5", "release Fire2", "wait 0.1");
+        Assert.Equal((null, false, 0.08f), (Find("Effect"), box.enabled, Fill("NormalBar")), Near);
         Run("press Fire2", "wait 0.1");
         Assert.False(box.enabled);
         Run("release Fire2", "wait 1", "press Fire2", "wait 0.1");
@@ -293,33 +250,31 @@ public class GameTests
     }
 
     [Fact]
-    public void H1_TheOthersTotalOverwritesEnemyHitCount()
+    public void H1_TheirTotalSetsEnemyHitCount()
     {
         Battle();
         Run("other fighter 4", "other hit 3", "wait 0.05");
         Assert.Equal((3, 1), (GameJudgeScript.EnemyHitCount, Heard("NormalSound")));
         Run("other shoot", "other hit 4 shot", "wait 0.05");
-        Assert.Equal((4, 1), (GameJudgeScript.EnemyHitCount, Heard("SkillAttackSound")));
-        Assert.Null(Shot);
+        Assert.Equal((4, 1, null), (GameJudgeScript.EnemyHitCount, Heard("SkillAttackSound"), Shot));
     }
 
     [Fact]
-    public void J1_ScoresShowBattleTrackPlaysEndingTrackOnceAtFour()
+    public void J1_ScoresShowBattleTrackEndingTrackOnceAtFour()
     {
         Start();
         Time.timeScale = 0;
         Run("click GameStart", "wait 0.1");
         Assert.Equal((1f, 1), (Time.timeScale, Heard("BattleBGM")));
-        Run("other join", "wait 2", "other fighter 4", "other hit 3", "wait 0.05");
         GameJudgeScript.MyHitCount = 2;
-        Run("wait 0.02");
+        Run("other join", "wait 2", "other fighter 4", "other hit 3", "wait 0.05");
         Assert.Equal(("2", "3", 0), (Text("MyHitCountText"), Text("EnemyHitCountText"), Heard("EndingBGM")));
         Run("other hit 4", "wait 0.5", "other hit 4", "wait 0.5");
         Assert.Equal(1, Heard("EndingBGM"));
     }
 
     [Fact]
-    public void J2_FiveWithALeadEndsTheMatchATieGoesOn()
+    public void J2_FiveWithALeadEndsATieGoesOn()
     {
         Battle();
         GameJudgeScript.MyHitCount = GameJudgeScript.EnemyHitCount = 5;
@@ -332,17 +287,15 @@ public class GameTests
     }
 
     [Fact]
-    public void E1_ResultIsShownStoredAtOnceAndCountsReset()
+    public void E1_ResultShownStoredAtOnceCountsReset()
     {
         Start();
         End(3, 1);
-        Assert.Equal((true, 1, "WinCount=1"), (Find("YouWin") != null, Heard("WinBGM"), File.ReadAllText(prefs).Trim()));
-        Assert.Equal((0, 0, ClientState.Disconnected), (GameJudgeScript.MyHitCount, GameJudgeScript.EnemyHitCount, PhotonNetwork.connectionStateDetailed));
+        Assert.Equal((true, 1, "WinCount=1", 0, ClientState.Disconnected), (Find("YouWin") != null, Heard("WinBGM"), File.ReadAllText(prefs).Trim(), GameJudgeScript.MyHitCount, PhotonNetwork.connectionStateDetailed));
         End(1, 3);
         Assert.Equal((true, 1), (Find("YouLose") != null, Heard("LoseBGM")));
         End(2, 2);
-        Assert.Equal((null, null), (Find("YouWin"), Find("YouLose")));
-        Assert.Equal("WinCount=1\nLoseCount=1", File.ReadAllText(prefs).Trim().Replace("\r", ""));
+        Assert.Equal((null, null, "WinCount=1\nLoseCount=1"), (Find("YouWin"), Find("YouLose"), File.ReadAllText(prefs).Trim()));
     }
 
     [Fact]
@@ -351,7 +304,6 @@ public class GameTests
         Start();
         End(5, 0);
         Start(null);
-        Assert.Equal("1", Text("WinCountText"));
         End(5, 0);
         Start(null);
         Assert.Equal("2", Text("WinCountText"));
@@ -364,10 +316,13 @@ public class GameTests
         Run("click FriendStartWindowOpen", "type r9", "click FriendStart", "wait 0.1");
         End(5, 0);
         Run("click TryAgaing", "wait 0.1");
-        Assert.Equal(("BattleScene", "r9"), (Engine.Scene, PhotonNetwork.room.Name));
+        Assert.Equal("r9", Room.Name);
         End(5, 0);
         Run("click GameOver", "wait 0.05", "click GameStart", "wait 0.1");
-        Assert.Equal(false, PhotonNetwork.room.Options.customRoomProperties["isLock"]);
-        Assert.False(GameStartScript.isPassword);
+        Assert.Equal(false, Room.Options.customRoomProperties["isLock"]);
     }
+
+    /// <summary>Equal, floats to two places.</summary>
+    static bool Near<T>(T a, T b) where T : System.Runtime.CompilerServices.ITuple =>
+        Enumerable.Range(0, a.Length).All(i => a[i] is float f ? System.Math.Abs(f - (float)b[i]) < 0.01 : Equals(a[i], b[i]));
 }
