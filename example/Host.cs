@@ -81,14 +81,18 @@ public static class Host
         switch (w[1])
         {
             case "room":
-                var options = new RoomOptions { isOpen = true, MaxPlayers = 2, customRoomProperties = new() { { "isLock", w[3] == "locked" } } };
-                options.customRoomPropertiesForLobby = new[] { "isLock" };
-                PhotonNetwork.Rooms.Add(otherRoom = new Room { Name = w[2], PlayerCount = 1, Options = options });
-                return "";
             case "join":
-                if (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount >= 2) return "the other player finds no room to join\n";
-                otherRoom = PhotonNetwork.room;
-                otherRoom.PlayerCount++;
+                var r = PhotonNetwork.room;
+                if (w[1] == "join" && (r == null || r.PlayerCount >= 2)) return "the other player finds no room to join\n";
+                // They leave the room they were in, as their OnlineScript only ever holds one.
+                if (otherRoom != null) PhotonNetwork.OtherLeaves(otherRoom);
+                if (w[1] == "room")
+                {
+                    var options = new RoomOptions { isOpen = true, MaxPlayers = 2, customRoomProperties = new() { { "isLock", w[3] == "locked" } } };
+                    options.customRoomPropertiesForLobby = new[] { "isLock" };
+                    PhotonNetwork.Rooms.Add(r = new Room { Name = w[2], Options = options });
+                }
+                (otherRoom = r).PlayerCount++;
                 return "";
             case "leave":
                 if (otherRoom == null) return "the other player is not in a room\n";
