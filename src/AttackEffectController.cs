@@ -53,7 +53,7 @@ public class AttackEffectController : MonoBehaviour
             AudioSource.PlayClipAtPoint(AudioSource.clip, transform.position);
 
             GameObject Ec;
-            Ec = Instantiate(Effect, transform) as GameObject;
+            Ec = Instantiate(Effect, transform.position, transform.rotation) as GameObject;
 
             // The shared static counter is raised before sending, so the RPC carries the new
             // total.

@@ -50,7 +50,7 @@ public class RedHitBoxController : MonoBehaviour
             }
         }
 
-        if (CrossPlatformInputManager.GetButtonDown("Fire2") && isAttackable)
+        if (CrossPlatformInputManager.GetButtonDown("Fire2") && isAttackable && myPhotonView.isMine)
         {
             collider.enabled = true;
         }

@@ -152,9 +152,7 @@ public static class PhotonNetwork
     /// <summary>A networked copy of a prefab: this player's, or the other player's as it appears here.</summary>
     public static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, bool mine)
     {
-        var o = UnityEngine.Object.Instantiate(Engine.Prefabs[prefabName], null);
-        o.transform.position = position;
-        o.transform.rotation = rotation;
+        var o = UnityEngine.Object.Instantiate(Engine.Prefabs[prefabName], position, rotation);
         Own(o.transform, mine);
         return o;
     }

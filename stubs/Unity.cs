@@ -169,6 +169,14 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t = 0f) => Engine.DestroyLater((GameObject)obj, t);
 
         public static GameObject Instantiate(GameObject original, Transform parent) => Engine.Clone(original, parent);
+
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
+        {
+            var copy = Engine.Clone(original, null);
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
+            return copy;
+        }
     }
 
     public class GameObject : Object

@@ -231,6 +231,7 @@ public class GameTests
         Assert.Equal(0, GameJudgeScript.MyHitCount);
         Run("wait 1.5", "press Fire1", "wait 0.5");
         Assert.Equal((1, 1, "SendFunc(1)", null), (GameJudgeScript.MyHitCount, Heard("SkillAttackSound"), PhotonNetwork.Sent.Single(), Shot));
+        Assert.NotNull(Find("Effect"));
     }
 
     [Fact]
@@ -239,7 +240,9 @@ public class GameTests
         Battle();
         var box = Mine.children.Single(c => c.gameObject.name == "RedHitBox").GetComponent<BoxCollider2D>();
         Run($"other fighter {X + 1.4}", "wait 0.5", "press Fire2", "wait 0.1");
-        Assert.Equal((true, 1, 1, "SendFunc(1)"), (box.enabled, GameJudgeScript.MyHitCount, Heard("NormalSound"), PhotonNetwork.Sent.Single()));
+        // The other fighter's copy of the hit box stays off.
+        Assert.Equal((true, 1, 1, "SendFunc(1)", 1), (box.enabled, GameJudgeScript.MyHitCount, Heard("NormalSound"), PhotonNetwork.Sent.Single(),
+            Engine.Objects.Count(o => o.GetComponent<BoxCollider2D>()?.enabled == true && o.name == "RedHitBox")));
         Assert.NotNull(Find("Effect"));
         Run("wait 0.5", "release Fire2", "wait 0.1");
         Assert.Equal((null, false, 0.08f), (Find("Effect"), box.enabled, Fill("NormalBar")), Near);
