@@ -52,8 +52,7 @@ public class AttackEffectController : MonoBehaviour
             AudioSource.clip = SkillAttackSound;
             AudioSource.PlayClipAtPoint(AudioSource.clip, transform.position);
 
-            GameObject Ec;
-            Ec = Instantiate(Effect, transform.position, transform.rotation) as GameObject;
+            Instantiate(Effect, transform.position, transform.rotation);
 
             // The shared static counter is raised before sending, so the RPC carries the new
             // total.

@@ -82,8 +82,7 @@ public class RedHitBoxController : MonoBehaviour
                 // Sends the owner's whole total, which the other side writes over EnemyHitCount.
                 Send_ToOthers();
 
-                GameObject Ec;
-                Ec = Instantiate(Effect, transform) as GameObject;
+                Instantiate(Effect, transform);
             }
         }
     }
@@ -100,7 +99,6 @@ public class RedHitBoxController : MonoBehaviour
         GameJudgeScript.EnemyHitCount = SendedData;
         AudioSource.PlayOneShot(NormalSound);
 
-        GameObject Ec;
-        Ec = Instantiate(Effect, transform) as GameObject;
+        Instantiate(Effect, transform);
     }
 }
