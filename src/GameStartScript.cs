@@ -29,8 +29,8 @@ public class GameStartScript : MonoBehaviour
 
         // The int overload excludes the maximum, so the index stays within Clip; an empty array
         // fails here.
-        int Parameter = Random.Range(0, Clip.Length);
-        AudioSource.clip = Clip[Parameter];
+        int ClipIndex = Random.Range(0, Clip.Length);
+        AudioSource.clip = Clip[ClipIndex];
         AudioSource.Play();
 
         WinCount = PlayerPrefs.GetInt("WinCount",0);
