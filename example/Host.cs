@@ -111,7 +111,7 @@ public static class Host
         if (!Here(otherFighter)) return "the other player has no fighter\n";
         var f = otherFighter.transform;
         if (w[1] == "shoot")
-            otherShot = PhotonNetwork.Spawn("AttackEffect", f.position + f.right + new Vector3(0, 1, 0), f.rotation, false);
+            otherShot = PhotonNetwork.Spawn("AttackEffect", f.position + f.right + Vector3.up, f.rotation, false);
         else if (w.Length > 3 && !Here(otherShot))
             return "the other player has no projectile\n";
         else

@@ -15,6 +15,6 @@ public class ItsYouScript : MonoBehaviour
     void Update()
     {
         // Undoes the parent's 180-degree flip each frame, so the marker is never drawn mirrored.
-        gameObject.transform.rotation = Quaternion.Euler(0, 0, 0);
+        gameObject.transform.rotation = Quaternion.identity;
     }
 }

@@ -143,7 +143,7 @@ public class StickManController : MonoBehaviour
             }
             else
             {
-                this.transform.rotation = Quaternion.Euler(0, 0, 0);
+                this.transform.rotation = Quaternion.identity;
             }
 
             // JumpCount allows one jump until OnCollisionEnter2D clears it on landing.
@@ -191,7 +191,7 @@ public class StickManController : MonoBehaviour
                 Animator.SetBool("Attack", true);
                 // Spawned over the network, so it shows on both clients; turned 180 degrees when
                 // facing left.
-                PhotonNetwork.Instantiate("AttackEffect", EffectPos, Quaternion.AngleAxis(180 * RLstate, new Vector3(0, 1, 0)), 0);
+                PhotonNetwork.Instantiate("AttackEffect", EffectPos, Quaternion.AngleAxis(180 * RLstate, Vector3.up), 0);
             }
 
             if (CrossPlatformInputManager.GetButtonUp("Fire1"))
