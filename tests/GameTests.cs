@@ -9,7 +9,7 @@ using Xunit;
 // The stand-ins are static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>One test a job of DESIGN.md, driven through the example's scenes and commands.</summary>
+/// <summary>One test for each thing the game does, driven through the example's scenes and commands.</summary>
 public class GameTests
 {
     readonly string prefs = Path.GetTempFileName();
@@ -60,7 +60,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T1_TitleTrackAndStoredTotals()
+    public void TitleTrackAndStoredTotals()
     {
         Start("WinCount=2\nLoseCount=3");
         Assert.Matches("^TitleBGM[123]$", AudioSource.Log.Single());
@@ -68,7 +68,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T2_HowToPlayAndBack()
+    public void HowToPlayAndBack()
     {
         Start();
         Run("click HowToPlay");
@@ -78,7 +78,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T3_GameStartMatchesAtRandom()
+    public void GameStartMatchesAtRandom()
     {
         Start();
         Run("click GameStart", "wait 0.1");
@@ -86,7 +86,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T4_PrivateMatchNeedsAName()
+    public void PrivateMatchNeedsAName()
     {
         Start();
         Run("click FriendStartWindowOpen", "click FriendStart", "wait 0.1");
@@ -99,7 +99,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B1_PrivateJoinsOrCreatesLockedRandomNeverJoinsLocked()
+    public void PrivateJoinsOrCreatesLockedRandomNeverJoinsLocked()
     {
         Start();
         Run("other room secret locked", "click GameStart", "wait 0.1");
@@ -114,7 +114,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B2_FighterSpawnsWithTheMarkerOnItOnly()
+    public void FighterSpawnsWithTheMarkerOnItOnly()
     {
         Start();
         Run("click GameStart", "wait 1", "other fighter 3", "wait 0.1");
@@ -123,7 +123,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B3_CountdownWhenTheRoomHoldsTwo()
+    public void CountdownWhenTheRoomHoldsTwo()
     {
         Start();
         Run("click GameStart", "wait 0.1");
@@ -139,7 +139,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B4_ByeByeBackToTitle()
+    public void ByeByeBackToTitle()
     {
         Start();
         Run("click FriendStartWindowOpen", "type r", "click FriendStart", "wait 0.1", "click ByeBye", "wait 0.05");
@@ -147,7 +147,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B5_LabelShowsTheConnectionState()
+    public void LabelShowsTheConnectionState()
     {
         Start();
         Run("click GameStart", "wait 0.02");
@@ -158,7 +158,7 @@ public class GameTests
     }
 
     [Fact]
-    public void B6_OtherLeavingWinsConnectionFailingLoses()
+    public void OtherLeavingWinsConnectionFailingLoses()
     {
         Battle();
         Run("other leave", "wait 0.1");
@@ -168,7 +168,7 @@ public class GameTests
     }
 
     [Fact]
-    public void F1_MoveAndTurnButNotCrouchedOrAttacking()
+    public void MoveAndTurnButNotCrouchedOrAttacking()
     {
         Battle();
         var x = X;
@@ -182,7 +182,7 @@ public class GameTests
     }
 
     [Fact]
-    public void F2_OneJumpUntilLandingCrouchEndsWhenTheStickRises()
+    public void OneJumpUntilLandingCrouchEndsWhenTheStickRises()
     {
         Battle();
         var x = X;
@@ -197,7 +197,7 @@ public class GameTests
     }
 
     [Fact]
-    public void F3_MarkerUprightWhileFacingLeft()
+    public void MarkerUprightWhileFacingLeft()
     {
         Battle();
         Run("axis Horizontal -1", "wait 0.1");
@@ -205,7 +205,7 @@ public class GameTests
     }
 
     [Fact]
-    public void P1_ProjectileAheadFliesAndRechargesOverTenSeconds()
+    public void ProjectileAheadFliesAndRechargesOverTenSeconds()
     {
         Battle();
         Run("axis Horizontal -1", "wait 0.05", "axis Horizontal 0");
@@ -224,7 +224,7 @@ public class GameTests
     }
 
     [Fact]
-    public void P2_OwnProjectileScoresTheOthersCopyDoesNot()
+    public void OwnProjectileScoresTheOthersCopyDoesNot()
     {
         Battle();
         Run($"other fighter {X + 2.5}", "wait 0.5", "other shoot", "wait 1");
@@ -235,7 +235,7 @@ public class GameTests
     }
 
     [Fact]
-    public void M1_HitBoxWhileHeldThenCooldown()
+    public void HitBoxWhileHeldThenCooldown()
     {
         Battle();
         var box = Mine.children.Single(c => c.gameObject.name == "RedHitBox").GetComponent<BoxCollider2D>();
@@ -253,7 +253,7 @@ public class GameTests
     }
 
     [Fact]
-    public void H1_TheirTotalSetsEnemyHitCount()
+    public void TheirTotalSetsEnemyHitCount()
     {
         Battle();
         Run("other fighter 4", "other hit 3", "wait 0.05");
@@ -263,7 +263,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J1_ScoresShowBattleTrackEndingTrackOnceAtFour()
+    public void ScoresShowBattleTrackEndingTrackOnceAtFour()
     {
         Start();
         Time.timeScale = 0;
@@ -277,7 +277,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J2_FiveWithALeadEndsATieGoesOn()
+    public void FiveWithALeadEndsATieGoesOn()
     {
         Battle();
         GameJudgeScript.MyHitCount = GameJudgeScript.EnemyHitCount = 5;
@@ -290,7 +290,7 @@ public class GameTests
     }
 
     [Fact]
-    public void E1_ResultShownStoredAtOnceCountsReset()
+    public void ResultShownStoredAtOnceCountsReset()
     {
         Start();
         End(3, 1);
@@ -302,7 +302,7 @@ public class GameTests
     }
 
     [Fact]
-    public void E2_TotalsSurviveARestart()
+    public void TotalsSurviveARestart()
     {
         Start();
         End(5, 0);
@@ -313,7 +313,7 @@ public class GameTests
     }
 
     [Fact]
-    public void E3_TryAgainKeepsTheNameGameOverClearsIt()
+    public void TryAgainKeepsTheNameGameOverClearsIt()
     {
         Start();
         Run("click FriendStartWindowOpen", "type r9", "click FriendStart", "wait 0.1");
